@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using System.Xml.Serialization.Advanced;
 using System.Xml.Serialization;
 using System.Xml;
 using System.IO;

@@ -266,7 +266,7 @@ public class MenuOnline : MonoBehaviour
 		// Requests arriving during a menu animation or while any popup is open are ignored, and
 		// the sender gets no reply here.
 		if(menuManager.animation_in_progress) return;
-		if(menuManager.popup_opened != MenuManager.PopUpMenu.None) return;
+		if(menuManager.popup_opened != MenuManager.PopUpMenu.NONE) return;
 
 		// Receiving a request makes this player the host; sending one in RequetPlay_Tx makes them
 		// the guest.
@@ -292,7 +292,7 @@ public class MenuOnline : MonoBehaviour
 	public void RequetPlay_Tx( GameObject button ){
 		lobby_list_uptime = 0f;
 		if(menuManager.animation_in_progress) return;
-		if(menuManager.popup_opened != MenuManager.PopUpMenu.None) return;
+		if(menuManager.popup_opened != MenuManager.PopUpMenu.NONE) return;
 
 
 		if(NetConnector.instance.DEVELOPER_MODE){ //Developer button action

@@ -107,7 +107,7 @@ public class NetworkManager : MonoBehaviour
 		
 		if( awake_time > delay_startup )
 		{
-			if( NetConnector.instance.GetConnectionType() != NetConnector.NetType.Tnet && !suspend )
+			if( NetConnector.instance.GetConnectionType() != NetConnector.ConnectionType.DISCONNECTED && !suspend )
 			{
 				if( Time.time - conn_check_time > conn_interval )
 				{

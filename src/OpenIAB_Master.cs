@@ -39,7 +39,7 @@ public class OpenIAB_Master : MonoBehaviour
 		if( billing_started ) return;
 		
 			
-		if( LangInternational.instance.GetLangCurrent() == LangInternational.Langs.Eng )
+		if( LangInternational.instance.GetLangCurrent() == LangInternational.LangID.ENG_US )
 		{
 			message_lable[0].gameObject.SetActive(true);
 			message_lable[1].gameObject.SetActive(false);

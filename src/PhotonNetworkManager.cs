@@ -41,7 +41,7 @@ public class PhotonNetworkManager : Photon.MonoBehaviour {
 	public string GetServerAICloud(){return server_aicloud;}
 
 	void Update () {
-		if ( NetConnector.instance.GetConnectionType()==NetConnector.NetType.Null ||suspend){
+		if ( NetConnector.instance.GetConnectionType()==NetConnector.ConnectionType.DISCONNECTED ||suspend){
 			if ( PhotonNetwork.connected )
 				PhotonNetwork.Disconnect();
 			conn_staus= "disconnected";

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TNet;
-using NetDelegates;
 
 public class RFC_Manager : TNBehaviour {
 	public static RFC_Manager instance;

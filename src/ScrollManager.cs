@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDelegates;
 
 public class ScrollManager : MonoBehaviour {
 	

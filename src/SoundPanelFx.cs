@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SoundPanelFx : MonoBehaviour
+{
+    public void RunFx(int id, float delay) { }
+    public void Cancel() { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ViewGroupButton : MonoBehaviour
+{
+    public void Close() { }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the GoogleAnalytics logger (no analytics service here): each screen goes to the log.
+using UnityEngine;
+
+public class GoogleAnalytics : MonoBehaviour
+{
+    public static GoogleAnalytics instance;
+    void Awake() { instance = this; }
+    public void LogScreen(string title) { Debug.Log("[Analytics] " + title); }
+}
