@@ -4,6 +4,11 @@ using UnityEngine;
 public class GoogleAnalytics : MonoBehaviour
 {
     public static GoogleAnalytics instance;
-    void Awake() { instance = this; }
+    void Awake()
+    {
+        if (instance) { DestroyImmediate(gameObject); return; }
+        instance = this;
+        DontDestroyOnLoad(gameObject);
+    }
     public void LogScreen(string title) { Debug.Log("[Analytics] " + title); }
 }
