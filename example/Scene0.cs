@@ -68,6 +68,7 @@ public static class Scene0
         scroll.pfb_playerEntry = Row("entry_player", scroll.transform);
         Inspector.Fill(scroll);
 
+        manager.menuTimeControl.time_slider = new UISlider[3];
         foreach (Component m in menus) Inspector.Fill(m);
         Inspector.Fill(manager);
         manager.fx_fade.menuManager = manager;
@@ -107,6 +108,7 @@ public static class Scene0
         Label("<play_online>", manager.menuMain.transform);
         OpenIAB_Master buy = Inspector.Add<OpenIAB_Master>("OpenIAB_Master", manager.menuMain.transform);
         buy.btn_buyMain = manager.menuMain.button_buy;
+        foreach (UILabel l in buy.message_lable) l.transform.SetParent(buy.panel_buy.transform);
         buy.panel_buy.SetActive(false);
     }
 

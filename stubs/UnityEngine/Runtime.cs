@@ -46,8 +46,12 @@ namespace UnityEngine
             for (int i = later.Count - 1; i >= 0; i--)
                 if (later[i].Key <= Time.time) { Action a = later[i].Value; later.RemoveAt(i); a(); }
             List<Behaviour> live = Live();
-            foreach (Behaviour b in live)
+            // Starts go from the last made to the first, so a scene's parts start before the manager that arranges them.
+            for (int i = live.Count - 1; i >= 0; i--)
+            {
+                Behaviour b = live[i];
                 if (!b.started && b.isActiveAndEnabled && !b.destroyed) { b.started = true; Send(b, "Start"); }
+            }
             foreach (Behaviour b in live)
                 if (b.started && b.isActiveAndEnabled && !b.destroyed) Send(b, "Update");
             objects.RemoveAll(g => g.destroyed);
