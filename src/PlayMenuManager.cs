@@ -763,8 +763,15 @@ public class PlayMenuManager : MonoBehaviour
         }
     }
 
+    public UIInput chatbox_input;
+
     public void OnButtonChatSend()
     {
+        if (chatbox_input.value == null || chatbox_input.value.Trim() == string.Empty)
+            return;
+
+        NetConnector.instance.ChatMessageSend(chatbox_input.value, false);
+        chatbox_input.value = string.Empty;
     }
     public void OnChatMessageRecieved(string message)
     {
