@@ -73,8 +73,14 @@ public static class Host
         Inspector.shared.Clear();
         Application.loadedLevel = level;
         Runtime.BeginScene();
-        if (level == 0) Scene0.Build(); else Scene1.Build();
-        Runtime.EndScene();
+        try
+        {
+            if (level == 0) Scene0.Build(); else Scene1.Build();
+        }
+        finally
+        {
+            Runtime.EndScene();
+        }
     }
 
     /// <summary>
@@ -206,6 +212,8 @@ public static class Host
             if (!g.activeInHierarchy) continue;
             UILabel l = g.GetComponent<UILabel>();
             if (l != null && l.text.Trim() != string.Empty) s.WriteLine("  label " + g.name + ": " + l.text);
+            UISprite f = g.GetComponent<UISprite>();
+            if (f != null && g.name.StartsWith("flag") && f.spriteName != string.Empty) s.WriteLine("  flag " + g.name + ": " + f.spriteName);
         }
         int n = 0;
         foreach (mItem_PlayerEntry e in LobbyRows())

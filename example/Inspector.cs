@@ -49,6 +49,18 @@ public static class Inspector
     {
         if (depth > 8) return;
         depth++;
+        try
+        {
+            FillFields(c);
+        }
+        finally
+        {
+            depth--;
+        }
+    }
+
+    static void FillFields(Component c)
+    {
         foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
             Type t = f.FieldType;
@@ -64,7 +76,6 @@ public static class Inspector
                 f.SetValue(c, Make(t, f.Name, c));
             }
         }
-        depth--;
     }
 
     // The game's own parts that a screen holds; its managers are placed by the scene, never made here.

@@ -152,6 +152,7 @@ public static class Scene0
         MenuManager manager = (MenuManager)Host.Find("MenuManager");
         foreach (MenuScreen m in manager.menuScreen)
             if (m.gameObject.activeInHierarchy) s.WriteLine("  screen " + m.menu_id);
+        if (manager.menuLang.root_Pending.activeInHierarchy) s.WriteLine("  waiting for the location");
         if (manager.popup_opened != MenuManager.PopUpMenu.NONE) s.WriteLine("  popup " + manager.popup_opened);
         if (manager.panel_RateGame.activeInHierarchy) s.WriteLine("  rate panel");
         if (manager.load_level_screen.activeInHierarchy) s.WriteLine("  loading");

@@ -2,8 +2,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Scenes and the session are one per process, as in the game: tests run one at a time
-// (the assembly's CollectionBehavior is set in RelayTests.cs).
+// Scenes and the session are one per process, as in the game: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Drives the example host as a player would: typed commands, with the frames of each wait run at
@@ -24,6 +24,8 @@ public static class Drive
         Runtime.Rethrow = true;
         // A new start: nothing kept from an earlier one.
         foreach (GameObject g in Runtime.Objects) Object.DestroyImmediate(g);
+        Runtime.levelRequested = -1;
+        Runtime.quitRequested = false;
         PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "checkers-test-" + System.Guid.NewGuid().ToString("N") + ".json");
         if (prefsJson != null) File.WriteAllText(PlayerPrefs.path, prefsJson);
         PlayerPrefs.Reload();

@@ -147,7 +147,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public void Invoke(string method, float delay) { Runtime.Later(delay, () => Runtime.Send(this, method)); }
+        public void Invoke(string method, float delay) { Runtime.Later(delay, () => { if (this) Runtime.Send(this, method); }); }
         public void SendMessage(string method, object value) { Runtime.Send(this.gameObject, method, value); }
     }
 

@@ -167,11 +167,18 @@ namespace UnityEngine
         internal static GameObject Clone(GameObject src)
         {
             Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+            GameObject copy;
             building++;
-            GameObject copy = CloneTree(src, src.transform.parent, map);
-            foreach (KeyValuePair<Object, Object> kv in map)
-                if (kv.Key is Component from && !(from is Transform)) CopyFields(from, (Component)kv.Value, map);
-            building--;
+            try
+            {
+                copy = CloneTree(src, src.transform.parent, map);
+                foreach (KeyValuePair<Object, Object> kv in map)
+                    if (kv.Key is Component from && !(from is Transform)) CopyFields(from, (Component)kv.Value, map);
+            }
+            finally
+            {
+                building--;
+            }
             copy.keep = false;
             if (building == 0)
                 Walk(copy, g => { if (g.activeInHierarchy) foreach (Component c in g.components.ToArray()) if (c is Behaviour b) Wake(b); });
