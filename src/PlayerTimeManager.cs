@@ -74,6 +74,7 @@ public class PlayerTimeManager : MonoBehaviour {
 			if(!chessManager.gameover && IsMovemaxActive() && GetPlayerCurrentMoveTime() == 0f) {
 				chessManager.gameover = true;
 				NetConnector.instance.TimeRespondSend();
+				if(SessionManager.GetGameMode() == SessionManager.GameMode.TwoP) { PlayManager.player1_side = 1; }
 				
 				if(!chessManager.GetActiveSide()) {
 					if(PlayManager.player1_side == 1) {
