@@ -150,13 +150,25 @@ public static class Host
         return rows[n - 1].button_message.gameObject;
     }
 
+    static Transform LobbyList()
+    {
+        foreach (GameObject g in Runtime.Objects)
+            if (g.GetComponent<ScrollManager>() != null) return g.GetComponent<ScrollManager>().pEntrysListRoot;
+        return null;
+    }
+
+    static bool Under(Transform t, Transform root)
+    {
+        for (; t != null && root != null; t = t.parent) if (t == root) return true;
+        return false;
+    }
+
     static List<mItem_PlayerEntry> LobbyRows()
     {
         List<mItem_PlayerEntry> rows = new List<mItem_PlayerEntry>();
-        ScrollManager scroll = null;
-        foreach (GameObject g in Runtime.Objects) if (g.GetComponent<ScrollManager>() != null) scroll = g.GetComponent<ScrollManager>();
-        if (scroll == null || scroll.pEntrysListRoot == null) return rows;
-        foreach (mItem_PlayerEntry e in scroll.pEntrysListRoot.GetComponentsInChildren<mItem_PlayerEntry>(true))
+        Transform list = LobbyList();
+        if (list == null) return rows;
+        foreach (mItem_PlayerEntry e in list.GetComponentsInChildren<mItem_PlayerEntry>(true))
             if (e.player_data != null && !e.IsEmpty()) rows.Add(e);
         return rows;
     }
@@ -207,13 +219,20 @@ public static class Host
         StringWriter s = new StringWriter();
         s.WriteLine("scene " + Application.loadedLevel);
         if (Application.loadedLevel == 0) Scene0.Show(s); else Scene1.Show(s);
+        Transform list = LobbyList();
         foreach (GameObject g in Runtime.Objects)
         {
-            if (!g.activeInHierarchy) continue;
+            // The lobby's rows are listed below, as entries.
+            if (!g.activeInHierarchy || Under(g.transform, list)) continue;
             UILabel l = g.GetComponent<UILabel>();
             if (l != null && l.text.Trim() != string.Empty) s.WriteLine("  label " + g.name + ": " + l.text);
             UISprite f = g.GetComponent<UISprite>();
             if (f != null && g.name.StartsWith("flag") && f.spriteName != string.Empty) s.WriteLine("  flag " + g.name + ": " + f.spriteName);
+        }
+        foreach (GameObject g in Runtime.Objects)
+        {
+            UITextList chat = g.GetComponent<UITextList>();
+            if (chat != null && g.activeInHierarchy) foreach (string line in chat.lines) s.WriteLine("  chat " + g.name + ": " + line);
         }
         int n = 0;
         foreach (mItem_PlayerEntry e in LobbyRows())

@@ -2,6 +2,7 @@
 // relay in one console program on loopback. It relays calls between the clients in the same TNet port +
 // channel or the same Photon region + room (telling joins and leaves), and answers the server-side calls:
 // RegisterRequest8, MoveRequest2, ChatMessagesToServer, AutomachRegister / AutomachFeedback "cancel".
+// A line typed on its standard input goes to every player as a server chat message.
 // Wire format: stubs/Relays/Wire.cs. Settings: command-line options or env vars (see Settings).
 using System;
 using System.Collections.Generic;
@@ -126,6 +127,12 @@ namespace CheckersServer
             ManualResetEvent quit = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => quit.Set();
+            // Each line typed here goes to every player as a server chat message.
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null) Say(line);
+            }) { IsBackground = true }.Start();
             quit.WaitOne();
             Stop();
             return 0;
@@ -273,6 +280,15 @@ namespace CheckersServer
             if (group == null || !groups.TryGetValue(group, out List<Conn> list)) return;
             string line = new JsonObject { ["op"] = "call", ["fn"] = fn, ["args"] = Wire.Pack(args), ["from"] = 0, ["name"] = "SERVER" }.ToJsonString();
             foreach (Conn o in list) Write(o, line);
+        }
+
+        public static void Say(string message)
+        {
+            lock (sync)
+            {
+                Console.WriteLine(DateTime.Now.ToString("HH:mm:ss ") + "[server] ChatMessageFromServer " + message);
+                foreach (string g in groups.Keys.ToArray()) ToGroup(g, "ChatMessageFromServer", message);
+            }
         }
 
         static void Answer(Conn c, string fn, object[] a)
