@@ -169,7 +169,7 @@ public static class Host
         Transform list = LobbyList();
         if (list == null) return rows;
         foreach (mItem_PlayerEntry e in list.GetComponentsInChildren<mItem_PlayerEntry>(true))
-            if (e.player_data != null && !e.IsEmpty()) rows.Add(e);
+            if (e.player_data != null && e.gameObject.activeInHierarchy && !e.IsEmpty()) rows.Add(e);
         return rows;
     }
 

@@ -67,6 +67,7 @@ public static class Scene0
         scroll.pfb_playerEntry_tx = Row("entry_tx", manager.requsetPlay_Tx.transform);
         scroll.pfb_playerEntry = Row("entry_player", scroll.transform);
         Inspector.Fill(scroll);
+        manager.menuAutomatch2.entry = Row("entry_match", manager.menuAutomatch2.transform);
 
         manager.menuTimeControl.time_slider = new UISlider[3];
         foreach (Component m in menus) Inspector.Fill(m);

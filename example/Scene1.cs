@@ -173,6 +173,11 @@ public static class Scene1
         if (menu.chatBox.activeInHierarchy) open.Add("chat");
         else if (menu.chatbox_newMessageIcon[0].activeInHierarchy) open.Add("chat button (new message)");
         if (menu.panel_screen_ads.gameObject.activeInHierarchy) open.Add("leaving");
+        if (menu.panel_gameOver.btn_offerRematch.gameObject.activeInHierarchy)
+            open.Add(menu.panel_gameOver.btn_offerRematch.GetComponent<Collider>().enabled ? "rematch button" : "rematch button greyed");
+        for (int i = 0; i < 2; i++)
+            if (menu.offlineIndicator_root[i].activeInHierarchy)
+                open.Add((i == 0 ? "own" : "opponent's") + " reconnection bar " + menu.offlineIndicator[i].value.ToString("0.00"));
         if (open.Count > 0) s.WriteLine("  open: " + string.Join(", ", open));
         s.WriteLine("  view " + (SessionManager.pref_cam_3dMode == 1 ? "3D" : "2D") + (SessionManager.pref_cam_portraitMode == 1 ? " portrait" : " landscape")
             + (menu.dragMauseOrbit.drag_enabled ? " unlocked" : " locked") + " from " + (menu.dragMauseOrbit.viewside_current == 0 ? "white" : "black")
