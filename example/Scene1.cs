@@ -176,7 +176,7 @@ public static class Scene1
         if (menu.panel_gameOver.btn_offerRematch.gameObject.activeInHierarchy)
             open.Add(menu.panel_gameOver.btn_offerRematch.GetComponent<Collider>().enabled ? "rematch button" : "rematch button greyed");
         for (int i = 0; i < 2; i++)
-            if (menu.offlineIndicator_root[i].activeInHierarchy)
+            if (menu.offlineIndicator_root[i].activeSelf)
                 open.Add((i == 0 ? "own" : "opponent's") + " reconnection bar " + menu.offlineIndicator[i].value.ToString("0.00"));
         if (open.Count > 0) s.WriteLine("  open: " + string.Join(", ", open));
         s.WriteLine("  view " + (SessionManager.pref_cam_3dMode == 1 ? "3D" : "2D") + (SessionManager.pref_cam_portraitMode == 1 ? " portrait" : " landscape")
