@@ -110,8 +110,8 @@ public static class Host
     {
         Component any = null;
         foreach (GameObject g in Runtime.Objects)
-            foreach (Component c in g.GetComponentsInChildren<Component>(true))
-                if (c.GetType().Name == className && c.gameObject == g)
+            foreach (Component c in g.GetComponents<Component>())
+                if (c.GetType().Name == className)
                 {
                     if (g.activeInHierarchy) return c;
                     if (any == null) any = c;

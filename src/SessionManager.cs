@@ -173,7 +173,6 @@ public static class SessionManager
         loc_request_tried = PlayerPrefs.GetInt("loc_request_tried") == 1;
 
         lang = GetLangSelected() == 1 ? "RUS" : "ENG";
-        PlayerPrefs.Save();
     }
 
     static string RandomId(int len)

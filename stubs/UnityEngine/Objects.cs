@@ -97,6 +97,12 @@ namespace UnityEngine
             foreach (Component c in components) if (!c.destroyed && t.IsInstanceOfType(c)) return c;
             return null;
         }
+        public T[] GetComponents<T>()
+        {
+            List<T> list = new List<T>();
+            foreach (Component c in components) if (c is T t && !c.destroyed) list.Add(t);
+            return list.ToArray();
+        }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> list = new List<T>();
