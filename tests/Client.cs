@@ -46,9 +46,16 @@ public sealed class Client : IDisposable
     {
         int mark;
         lock (output) mark = output.Length;
-        Send("show");
-        Thread.Sleep(400);
-        lock (output) return output.ToString(mark, output.Length - mark);
+        Send("show", "wait 0");
+        for (Stopwatch w = Stopwatch.StartNew(); w.Elapsed.TotalSeconds < 60; Thread.Sleep(20))
+            lock (output)
+            {
+                string shown = output.ToString(mark, output.Length - mark);
+                int end = shown.IndexOf("> wait 0" + Environment.NewLine);
+                if (end >= 0) return shown.Substring(0, end);
+            }
+        Assert.Fail("show printed nothing in 60 s");
+        return null;
     }
 
     /// <summary>
@@ -57,7 +64,7 @@ public sealed class Client : IDisposable
     public string WaitFor(string text, int seconds = 30, bool absent = false)
     {
         string shown = string.Empty;
-        for (Stopwatch w = Stopwatch.StartNew(); w.Elapsed.TotalSeconds < seconds;)
+        for (Stopwatch w = Stopwatch.StartNew(); w.Elapsed.TotalSeconds < seconds; Thread.Sleep(200))
         {
             shown = Show();
             if (shown.Contains(text) != absent) return shown;

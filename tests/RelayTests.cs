@@ -139,7 +139,8 @@ public class RelayTests : IClassFixture<RelayServerFixture>
 
         // C cancels; D, whose ranges meet C's, then waits alone.
         Call(c, "AutomachFeedback", "CCCCx150", "SERVER", "cancel");
-        Thread.Sleep(200);
+        Call(c, "ChatMessagesToServer", "after cancel");
+        Assert.NotNull(Await(c, "ChatMessageFromServer"));
         Call(d, "AutomachRegister", rawD, 0, 5, 20, 30, 0, 0, 0, 1, false);
         Assert.NotNull(Await(d, "AutomachPcount", 5000, x => (string)x[0] == "DDDDx150" && (int)x[1] == 1));
         Assert.Null(Await(d, "AutomachStartGame", 500, x => (string)x[0] == "DDDDx150"));
