@@ -149,7 +149,7 @@ public static class Scene1
             }
             s.WriteLine(line);
         }
-        string turn = "  " + (checkers.active_side == 1 ? "white" : "black") + " to move";
+        string turn = "  " + (checkers.active_side == 1 ? "white" : "black") + " to move" + (board.piece_movement || board.piece_animation_pending ? " (pieces moving)" : "");
         if (checkers.LastMoveText() != string.Empty) turn += ", last move " + checkers.LastMoveText();
         if (board.GetSelection().Length > 0) turn += ", entered " + string.Join("-", board.GetSelection());
         s.WriteLine(turn);
