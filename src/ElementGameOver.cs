@@ -171,6 +171,8 @@ public class ElementGameOver : MonoBehaviour {
 		if(SessionManager.GetGameMode()==SessionManager.GameMode.Online){
 			btn_retake.gameObject.SetActive(false);
 			btn_offerRematch.gameObject.SetActive(true);
+			btn_offerRematch.GetComponent<Collider>().enabled = true;
+			btn_offerRematch.defaultColor = new Color(btn_offerRematch.defaultColor.r,btn_offerRematch.defaultColor.g,btn_offerRematch.defaultColor.b,1f);
 			
 			// After a disconnect the rematch button is still shown, but it is greyed out and
 			// cannot be clicked.

@@ -46,8 +46,8 @@ public class LangInternational : MonoBehaviour {
 
 
     /// <summary>
-    /// Holds only the labels registered before a language was chosen. Later labels are translated
-    /// at once and never added here, so later TranslateItems calls do not reach them.
+    /// Holds every registered label, so each TranslateItems call reaches them all. A label registered
+    /// after a language was chosen is also translated at once.
     /// </summary>
     static List<LangItem> lItems = new List<LangItem> ();
 
@@ -100,10 +100,8 @@ public class LangInternational : MonoBehaviour {
 
 	public void RegisterItem ( LangItem it ) {
 
-        if ( lang_current == LangID.NONE ) {
-            lItems.Add ( it );
-        }
-        else {
+        lItems.Add ( it );
+        if ( lang_current != LangID.NONE ) {
             TranslateLableItem ( it );
         }
 	}

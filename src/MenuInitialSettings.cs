@@ -29,8 +29,7 @@ public class MenuInitialSettings : MonoBehaviour {
 		if (pending) {
 			pending_time += Time.deltaTime;
 
-			// Gives up waiting after 6 seconds of frames; pending_time is never reset here, so a
-			// second wait starts from the old total.
+			// Gives up waiting after 6 seconds of frames, counted from OnMenuOpened.
 			if (pending_time > 6f ||SessionManager.IsLocAvailable()) {
 				pending=false;
 				root_Pending.gameObject.SetActive(false);
@@ -57,6 +56,7 @@ public class MenuInitialSettings : MonoBehaviour {
 
 		if (!SessionManager.IsLocAvailable()) {
 			pending=true;
+			pending_time=0f;
 			SessionManager.OnLocationRequest();
 			root_Pending.gameObject.SetActive(true);
 			root_LangSelect.gameObject.SetActive(false);

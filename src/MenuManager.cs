@@ -400,7 +400,6 @@ public class MenuManager : MonoBehaviour {
 
 
 
-				menuUserInfo.OnMenuClosed(true);
 				// prev_menu_opened is the last screen passed to CloseMenu, which is the profile
 				// screen itself by this point, so the time control branch is the one taken.
 				if(prev_menu_opened==MenuName.SettingsMenue) {

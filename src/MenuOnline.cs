@@ -345,7 +345,7 @@ public class MenuOnline : MonoBehaviour
 
 		// A handshake counts only when it comes from the player this side is answering and the
 		// receive popup is still open.
-		if(sender_data.id_uniq == requested_id_uniq && menuManager.popup_opened == MenuManager.PopUpMenu.RequsetPlay_Rx){
+		if(sender_data != null && sender_data.id_uniq == requested_id_uniq && menuManager.popup_opened == MenuManager.PopUpMenu.RequsetPlay_Rx){
 			ready = false;
 			menuManager.PopupOnlineToPlay( MenuManager.PopUpMenu.RequsetPlay_Rx, false );
 			SessionManager.SetLogScreen("STARTGAME: RECIEVED_handshake_processed");
@@ -357,7 +357,7 @@ public class MenuOnline : MonoBehaviour
 
 		// The sender replies with handshake_processed and starts the game; the receiver starts
 		// when that reply arrives.
-		if(sender_data.id_uniq == requested_id_uniq && menuManager.popup_opened == MenuManager.PopUpMenu.RequsetPlay_Tx){
+		if(sender_data != null && sender_data.id_uniq == requested_id_uniq && menuManager.popup_opened == MenuManager.PopUpMenu.RequsetPlay_Tx){
 			ready = false;
 			NetConnector.instance.LobbyRequestOut( requested_id_uniq, "handshake_processed");
 			menuManager.PopupOnlineToPlay( MenuManager.PopUpMenu.RequsetPlay_Tx, true );

@@ -54,7 +54,7 @@ public class MenuScreen : MonoBehaviour
 				button_ok_center.SetActive( false );
 				button_cancell.SetActive( true );
 				if(button_forward_available){
-					button_ok.SetActive( false );
+					button_ok.SetActive( true );
 				}
 			}else{	//Ok
 				button_ok_center.SetActive( true );

@@ -62,6 +62,8 @@ public class MenuTimeControl : MonoBehaviour
 		}
 
 		PlayerPrefs.SetInt("opt_checkers_rules", SessionManager.opt_checkers_rules );
+		PlayerPrefs.SetInt("opt_time_limit", SessionManager.opt_time_limit );
+		PlayerPrefs.SetInt("opt_time_movemax", SessionManager.GetTimeMoveMax() );
 		PlayerPrefs.Save();
 	}
 

@@ -1789,7 +1789,7 @@ public class NetConnector : MonoBehaviour
             string loc_long_str     = name_raw.Substring(79, 6).Trim();
             string gender_str       = name_raw.Substring(85, 1).Trim();
 
-            string movemax_str      = name_raw.Substring(86, 2);
+            string movemax_str      = name_raw.Length > 87 ? name_raw.Substring(86, 2) : string.Empty;
 
             bool isLat       = float.TryParse(loc_lat_str, out player_data.loc_lat);
             bool isLang      = float.TryParse(loc_long_str, out player_data.lov_lon);

@@ -82,9 +82,15 @@ public class NetworkManager : MonoBehaviour
 		_thread_UpdateEndpoint_started = true;
 		while( ip_endpoint == string.Empty)
 		{
-			System.Net.IPHostEntry address = Dns.GetHostEntry(server_main_ip);
-			ip_endpoint = address.AddressList[0].ToString();
-			SessionManager.SetLogScreen("IP_ENDPOINT:" + ip_endpoint);
+			try
+			{
+				System.Net.IPHostEntry address = Dns.GetHostEntry(server_main_ip);
+				ip_endpoint = address.AddressList[0].ToString();
+				SessionManager.SetLogScreen("IP_ENDPOINT:" + ip_endpoint);
+			}
+			catch (System.Exception)
+			{
+			}
 			Thread.Sleep(500);
 		}
 		_thread_UpdateEndpoint_started = false;
@@ -243,7 +249,7 @@ public class NetworkManager : MonoBehaviour
 	
 	void OnNetworkJoinChannel (bool result, string message) 
 	{
-		status_online = true;
+		status_online = result;
 		if (result)
 		{
 			if( TNManager.channelID == (int)channels.Lobby )

@@ -146,7 +146,7 @@ public class PhotonNetworkManager : Photon.MonoBehaviour {
 	[PunRPC]
 	public void RxRequest2(string target_uniq, string sender_nameraw, string state, PhotonMessageInfo mi) {
 		if ( mi.sender.isLocal ) return;
-		NetConnector.instance.LobbyRequestIn(target_uniq, sender_nameraw, state, NetConnector.NetType.Tnet);
+		NetConnector.instance.LobbyRequestIn(target_uniq, sender_nameraw, state, NetConnector.NetType.Photon);
 	}
 
 

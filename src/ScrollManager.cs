@@ -96,7 +96,6 @@ public class ScrollManager : MonoBehaviour {
 						EntryRemoveFromBuffer(entrys_list[i]);
 					}
 				}
-				break;
 			}
 		}
 	}//

@@ -218,7 +218,6 @@ public class mItem_PlayerEntry : MonoBehaviour
 		// City
 		if(player_data.loc_city != null)
 		{
-			// The move limit is refreshed only when a city is present.
 			if(player_data.time_movemax == 0)
 				time_movemax.text = "--";
 			else 
@@ -228,6 +227,12 @@ public class mItem_PlayerEntry : MonoBehaviour
 				city.text = player_data.loc_city;
 			else 
 				city.text = "---";
+		}
+		else
+		{
+			// The layout without a city carries no move limit either.
+			time_movemax.text = "--";
+			city.text = "---";
 		}
 		
 		// Above 90 uses colour 0, 71 to 90 uses colour 1, and 70 or below uses colour 2.
@@ -262,7 +267,7 @@ public class mItem_PlayerEntry : MonoBehaviour
 		    {
 		    	case "BEL":
 		    		flag.spriteName = "by"; break;
-		    	case "BUl":
+		    	case "BUL":
 		    		flag.spriteName = "bg"; break;
 		    	case "CHI":
 		    		flag.spriteName = "cn"; break;

@@ -23,6 +23,10 @@ public class MenuTests
         SessionManager.Load();
         Host.LoadLevel(0);
         Assert.Contains("screen MainMenu", Drive.Run("wait 0.5", "show"));
+
+        // The labels of that later scene follow a later change of language too.
+        Assert.Contains("<one_player>: 1 Player", Drive.Run("press MenuManager.OnButton_Settings", "wait 0.5",
+            "set MenuSettings.opt_Lang English", "wait 0.1", "press MenuManager.OnButton_Back", "wait 0.5", "show"));
     }
 
     [Theory]
@@ -91,8 +95,15 @@ public class MenuTests
             "set MenuTimeControl.tgl_rules[1] true", "wait 0.2", "show");
         Assert.Contains("lbl_time_vaue_0: 3 min/move", shown);
         Assert.Contains("lbl_time_vaue_1: 20 min/player", shown);
+        // Back and Next again: the values are kept.
+        Assert.Contains("lbl_time_vaue_1: 20 min/player", Drive.Run("press MenuManager.OnButton_Back", "wait 0.5",
+            "press MenuManager.OnButton_Next", "wait 0.5", "show"));
 
-        // Online needs the profile first.
+        // Online needs the profile first; Back there keeps nothing of it.
+        Assert.Contains("screen TimeControlMenue", Drive.Run("press MenuManager.OnButton_Next", "wait 0.5",
+            "set MenuUserInfo.input_name Zed", "press MenuManager.OnButton_Back", "wait 0.5", "show"));
+        Assert.False(PlayerPrefs.HasKey("player_name"));
+        Assert.Equal(0, SessionManager.userInfo_done);
         Assert.Contains("screen ProfileMenue", Drive.Run("press MenuManager.OnButton_Next", "wait 0.5", "show"));
         Assert.Equal(20, SessionManager.opt_time_limit);
         Assert.Equal(3, SessionManager.GetTimeMoveMax());
