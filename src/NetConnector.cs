@@ -527,7 +527,7 @@ public class NetConnector : MonoBehaviour
         {
             if( 
                 NetworkManager.instance.status_online == false || 
-                TNManager.channelID != 1
+                TNManager.channelID != (int)NetworkManager.channels.Lobby
             )
             {
                  LobbyDisconnected(NetType.Tnet);
@@ -599,12 +599,10 @@ public class NetConnector : MonoBehaviour
         // DISCONNECT ONE TIME A SESSION
         //
 
-        bool res = 
+        return 
             has_network_reconn == false && 
             SessionManager.GetAbsoluteTime() - t_network_reconn_last > SessionManager.GetBackupTimeout()
         ;
-
-        return res;
     }
 
     private void ReconnNetwork()
@@ -634,7 +632,7 @@ public class NetConnector : MonoBehaviour
         {
             if (lobby_only)
             {
-                 if(TNManager.channelID == 1)
+                 if(TNManager.channelID == (int)NetworkManager.channels.Lobby)
                  {
                      res = true;
                  }
@@ -1174,9 +1172,7 @@ public class NetConnector : MonoBehaviour
     /// </summary>
     private bool CanSwichToBackup()
     {
-        bool _bool = SessionManager.GetAbsoluteTime() - t_reconnect_last > 15f;
-
-        return _bool;
+        return SessionManager.GetAbsoluteTime() - t_reconnect_last > 15f;
     }
 
     /// <summary>
@@ -1393,7 +1389,7 @@ public class NetConnector : MonoBehaviour
         }
         connection_current = _connection_type;
 
-        int _connType = 0;
+        int tnet_channel = 0;
 
         int tnet_id = 0;
         int photon_id = 0;
@@ -1415,7 +1411,7 @@ public class NetConnector : MonoBehaviour
                 photon_room_name = "Lobby";
             }
             
-            _connType = 1;
+            tnet_channel = (int)NetworkManager.channels.Lobby;
             // Negative TNet ids pick the lobby (-1) or automatch (-2) channel and not a game port.
             tnet_id = -1; // ID to connect - not to end the Lobby
 
@@ -1427,7 +1423,7 @@ public class NetConnector : MonoBehaviour
             photon_ip = PhotonNetworkManager.instance.GetServerAlternative();
             photon_room_name = "Automach";
 
-            _connType = 1;
+            tnet_channel = (int)NetworkManager.channels.Automach;
             tnet_id = -2; // ID to connect - not to end the Lobby
 
         }
@@ -1459,7 +1455,7 @@ public class NetConnector : MonoBehaviour
                 }
             }
 
-            _connType = 2;
+            tnet_channel = (int)NetworkManager.channels.OnlineGame;
             if (SessionManager.GetPhAlternative() == false)
             {
                 photon_ip = PhotonNetworkManager.instance.GetServerMain();
@@ -1472,7 +1468,7 @@ public class NetConnector : MonoBehaviour
 
         if (connection_current == ConnectionType.AICLOUD || connection_current == ConnectionType.REGISTER)
         {
-            _connType = 3;
+            tnet_channel = (int)NetworkManager.channels.AIcloud;
             tnet_id = SessionManager.GetPortID(NetType.Tnet, true);
             photon_ip = PhotonNetworkManager.instance.GetServerAICloud();
             photon_id = SessionManager.GetPortID(NetType.Photon, true);
@@ -1482,7 +1478,7 @@ public class NetConnector : MonoBehaviour
         // DISCONNECTED does not reconfigure the relays. It only resumes TNet.
         if(connection_current != ConnectionType.DISCONNECTED)
         {
-            NetworkManager.instance.SetConnection(_connType, tnet_id, RawPlayerName());
+            NetworkManager.instance.SetConnection(tnet_channel, tnet_id, RawPlayerName());
             PhotonNetworkManager.instance.SetConnectionInfo(photon_id, photon_ip, photon_room_name, RawPlayerName());
         }
 
@@ -1495,13 +1491,7 @@ public class NetConnector : MonoBehaviour
     /// </summary>
     public bool IsNetCanSuspended()
     {
-
-        bool suspend_can = false; 
-
-        suspend_can = true;
-
-        return suspend_can &&
-            SessionManager.GetDisconnectionTimeoutTn() > 0 && 
+        return SessionManager.GetDisconnectionTimeoutTn() > 0 && 
             this.connection_current != ConnectionType.Lobby &&
             SessionManager.registered == true;
     }
@@ -1734,8 +1724,8 @@ public class NetConnector : MonoBehaviour
         
         string port_id_photon_str    = name_raw.Substring(7, 1);
         string port_id_tnet_str      = name_raw.Substring(6, 1);
-        string id_session            = name_raw.Substring(0, 4);
-        string gameversion_str       = name_raw.Substring(4, 4);
+        string uniq_str              = name_raw.Substring(0, 4);
+        string session_str           = name_raw.Substring(4, 4);
         string elo_str               = name_raw.Substring(8, 4);
         string wins_str              = name_raw.Substring(12, 4);
         string draws_str             = name_raw.Substring(16, 4);
@@ -1760,7 +1750,7 @@ public class NetConnector : MonoBehaviour
         }        
 
         // Only the second character of the 4-character block is read as the version digit.
-        bool isInt = int.TryParse(gameversion_str.Substring(1, 1), out player_data.gameversion);
+        bool isGameversion = int.TryParse(session_str.Substring(1, 1), out player_data.gameversion);
         bool isRules = int.TryParse(rulesId_str, out player_data.checkersRules);
 
         bool isTime = int.TryParse(time_str, out player_data.time_limit);
@@ -1772,7 +1762,7 @@ public class NetConnector : MonoBehaviour
         bool isPortIdTNet = int.TryParse(port_id_tnet_str, out player_data.self_tnet_port_id);
 
         bool isElo = int.TryParse(elo_str, out player_data.elo);
-        bool isLangRole = int.TryParse(forcequits_str, out player_data.forcequits);
+        bool isForcequits = int.TryParse(forcequits_str, out player_data.forcequits);
 
         //
         //
@@ -1792,17 +1782,17 @@ public class NetConnector : MonoBehaviour
             string movemax_str      = name_raw.Length > 87 ? name_raw.Substring(86, 2) : string.Empty;
 
             bool isLat       = float.TryParse(loc_lat_str, out player_data.loc_lat);
-            bool isLang      = float.TryParse(loc_long_str, out player_data.lov_lon);
+            bool isLon       = float.TryParse(loc_long_str, out player_data.lov_lon);
             bool isMovemax   = int.TryParse(movemax_str, out player_data.time_movemax);
 
-            int isGender = 0;
-            bool isGenderIsConvert   = int.TryParse(gender_str, out isGender);
+            int gender = 0;
+            bool isGender            = int.TryParse(gender_str, out gender);
             
             // The gender digit is written 1-based, so 1..3 becomes 0..2. An unparsable digit
             // leaves 0 and so yields -1.
-            isGender--;
+            gender--;
 
-            player_data.gender = isGender;
+            player_data.gender = gender;
 
             player_data.loc_city = city_locate_str;
             player_data.flagCode = country_code_str;
@@ -1826,7 +1816,7 @@ public class NetConnector : MonoBehaviour
 
         // Rebuilds the 8-character id from the first two 4-character pieces, so it equals
         // NameToUniq(name_raw).
-        player_data.id_uniq = id_session + gameversion_str;
+        player_data.id_uniq = uniq_str + session_str;
 
         // Players with a version digit below 1, including an unparsable one, always get rules 1,
         // whatever the rules field says.
