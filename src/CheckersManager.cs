@@ -21,7 +21,7 @@ public partial class CheckersManager : MonoBehaviour
     public PlayMenuManager playMenuManager;
     public DragMouseOrbit dragMouseOrbit;
 
-    public int active_side = 1;
+    public int active_side = SessionManager.WHITE;
     public bool gameover;
     public bool game_paused;
     public bool terminate_user_interaction;

@@ -239,11 +239,11 @@ public class ElementGameOver : MonoBehaviour {
 			}
 		
 		// Win and lose labels use 0 for the local player. Reason labels use 0 for the W_ side, and
-		// GetSide() == 1 puts the local player there. A condition not listed leaves every label
+		// GetSide() == WHITE puts the local player there. A condition not listed leaves every label
 		// hidden.
 		switch(game_cond){
 		case CheckersManager.GameCondition.PLAYER_RESIGNED:
-			if(SessionManager.GetSide()==1)
+			if(SessionManager.GetSide()==SessionManager.WHITE)
 			info2_RESIGNED[0].SetActive(true);
 			else
 			info2_RESIGNED[1].SetActive(true);
@@ -252,7 +252,7 @@ public class ElementGameOver : MonoBehaviour {
 			info_Looses[0].SetActive(true);
 			break;
 		case CheckersManager.GameCondition.OPPONENT_RESIGNED:
-			if(SessionManager.GetSide()==1)
+			if(SessionManager.GetSide()==SessionManager.WHITE)
 			info2_RESIGNED[1].SetActive(true);
 			else
 			info2_RESIGNED[0].SetActive(true);
@@ -261,7 +261,7 @@ public class ElementGameOver : MonoBehaviour {
 			info_Looses[1].SetActive(true);
 			break;
 		case CheckersManager.GameCondition.OPPONENT_DISCONNECTED:
-			if(SessionManager.GetSide()==1)
+			if(SessionManager.GetSide()==SessionManager.WHITE)
 			info2_DISCONNECTED[1].SetActive(true);
 			else
 			info2_DISCONNECTED[0].SetActive(true);
@@ -270,7 +270,7 @@ public class ElementGameOver : MonoBehaviour {
 			info_Looses[1].SetActive(true);
 			break;
 		case CheckersManager.GameCondition.PLAYER_DISCONNECTED:
-			if(SessionManager.GetSide()==1)
+			if(SessionManager.GetSide()==SessionManager.WHITE)
 			info2_DISCONNECTED[0].SetActive(true);
 			else
 			info2_DISCONNECTED[1].SetActive(true);
@@ -281,7 +281,7 @@ public class ElementGameOver : MonoBehaviour {
 		case CheckersManager.GameCondition.W_DEFEATED: //CHECKMATE
 			info2_Checkmated[0].SetActive(true);
 			
-			if(SessionManager.GetSide()==1){
+			if(SessionManager.GetSide()==SessionManager.WHITE){
 			info_Wins[1].SetActive(true);
 			info_Looses[0].SetActive(true);
 			}
@@ -293,7 +293,7 @@ public class ElementGameOver : MonoBehaviour {
 		case CheckersManager.GameCondition.B_DEFEATED: //CHECKMATE
 			info2_Checkmated[1].SetActive(true);
 			
-			if(SessionManager.GetSide()==1){
+			if(SessionManager.GetSide()==SessionManager.WHITE){
 			info_Wins[0].SetActive(true);
 			info_Looses[1].SetActive(true);
 			}
@@ -305,7 +305,7 @@ public class ElementGameOver : MonoBehaviour {
 		case CheckersManager.GameCondition.W_TIMEOVER:
 			info2_TimeOver[0].SetActive(true);
 			
-			if(SessionManager.GetSide()==1){
+			if(SessionManager.GetSide()==SessionManager.WHITE){
 			info_Looses[0].SetActive(true);
 			info_Wins[1].SetActive(true);
 			}else{
@@ -316,7 +316,7 @@ public class ElementGameOver : MonoBehaviour {
 		case CheckersManager.GameCondition.B_TIMEOVER:
 			info2_TimeOver[1].SetActive(true);
 			
-			if(SessionManager.GetSide()==1){
+			if(SessionManager.GetSide()==SessionManager.WHITE){
 			info_Wins[0].SetActive(true);
 			info_Looses[1].SetActive(true);
 			}else{

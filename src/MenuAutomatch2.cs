@@ -30,7 +30,7 @@ public class MenuAutomatch2 : MonoBehaviour {
         this.tSpend += Time.deltaTime;
 
         // The shown count climbs 20 per second toward the target, so 0 to 60 takes 3 seconds.
-        this.pCount_current = Mathf.MoveTowards ( this.pCount_current, (float)this.pCount_target, Time.deltaTime * 20f );
+        this.pCount_current = Mathf.MoveTowards ( this.pCount_current, this.pCount_target, Time.deltaTime * 20f );
 
         this.lbPcount.text = Mathf.FloorToInt ( this.pCount_current ) + "";
 
@@ -84,7 +84,7 @@ public class MenuAutomatch2 : MonoBehaviour {
 
         // Side 1 uses the player's own unique id as the room. Any other side uses the opponent's
         // id.
-        if ( side == 1 ) {
+        if ( side == SessionManager.WHITE ) {
 
             SessionManager.SetRoomToJounAutomach ( SessionManager.GetPlayerUniq () );
         }

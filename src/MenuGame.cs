@@ -40,8 +40,8 @@ public class MenuGame : MonoBehaviour {
 			switch(PlayerPrefs.GetInt("opt_side")) {
 				
 				case 0:opt_color[0].value=true;break;
-				case 1:opt_color[1].value=true;break;
-				case-1:opt_color[2].value=true;break;
+				case SessionManager.WHITE:opt_color[1].value=true;break;
+				case SessionManager.BLACK:opt_color[2].value=true;break;
 			}
 		} else {
 			opt_color[0].value=true;
@@ -143,9 +143,9 @@ public class MenuGame : MonoBehaviour {
 		if(opt_color[0].value)
 			SessionManager.opt_side=0;
 		if(opt_color[1].value)
-			SessionManager.opt_side=1;
+			SessionManager.opt_side=SessionManager.WHITE;
 		if(opt_color[2].value)
-			SessionManager.opt_side=-1;
+			SessionManager.opt_side=SessionManager.BLACK;
 	}
 
 	public void StyleChanged() {

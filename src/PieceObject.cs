@@ -63,7 +63,7 @@ public class PieceObject : MonoBehaviour {
 		mesh.gameObject.SetActive( mode_3d);
 		shadow.gameObject.SetActive( mode_3d);
 		if ( mode_3d==false) {
-			if ( _side == 1 ){
+			if ( _side == SessionManager.WHITE ){
 				icon_W.gameObject.SetActive( !mode_3d );
 				icon_B.gameObject.SetActive( false );
 			}else{

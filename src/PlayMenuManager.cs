@@ -219,7 +219,7 @@ public class PlayMenuManager : MonoBehaviour
                 gameOver_time += Time.deltaTime;
                 // Alpha is 2 minus the elapsed time, so it falls to 0 at the 2-second timeout. For
                 // example, after 1.5 s the alpha is 0.5.
-                panel_game.alpha = ((float)gameOver_timeout - gameOver_time);
+                panel_game.alpha = (gameOver_timeout - gameOver_time);
                 // GameOverMenu sets gameOver_Done, so this branch runs only once.
                 if (gameOver_time > gameOver_timeout)
                 {
@@ -948,7 +948,7 @@ public class PlayMenuManager : MonoBehaviour
         if (SessionManager.GetGameMode() == SessionManager.GameMode.TwoP)
         {
             // In two-player games the side to move is the one that resigns.
-            if (checkersManager.active_side == 1)
+            if (checkersManager.active_side == SessionManager.WHITE)
                 checkersManager.GameResign(false);
             else
                 checkersManager.GameResign(true);

@@ -44,14 +44,14 @@ public class PlayerTimeManager : MonoBehaviour {
 					
 					if(SessionManager.GetGameMode() != SessionManager.GameMode.TwoP) {
 						if(timer_player[0] == 0f) {
-							if(PlayManager.player1_side == 1) {
+							if(PlayManager.player1_side == SessionManager.WHITE) {
 								chessManager.SetGameConditions(CheckersManager.GameCondition.W_TIMEOVER);
 							} else {
 								chessManager.SetGameConditions(CheckersManager.GameCondition.B_TIMEOVER);
 							}
 						// end game (timeover-msg) BLACK
 						} else {
-							if(PlayManager.player1_side == 1) {
+							if(PlayManager.player1_side == SessionManager.WHITE) {
 								chessManager.SetGameConditions(CheckersManager.GameCondition.B_TIMEOVER);
 							} else {
 								chessManager.SetGameConditions(CheckersManager.GameCondition.W_TIMEOVER);
@@ -59,7 +59,7 @@ public class PlayerTimeManager : MonoBehaviour {
 						}
 					// two player turn based gameover
 					} else {
-						PlayManager.player1_side = 1;
+						PlayManager.player1_side = SessionManager.WHITE;
 						if(timer_player[0] == 0f) {
 							chessManager.SetGameConditions(CheckersManager.GameCondition.W_TIMEOVER);
 						} else {
@@ -74,16 +74,16 @@ public class PlayerTimeManager : MonoBehaviour {
 			if(!chessManager.gameover && IsMovemaxActive() && GetPlayerCurrentMoveTime() == 0f) {
 				chessManager.gameover = true;
 				NetConnector.instance.TimeRespondSend();
-				if(SessionManager.GetGameMode() == SessionManager.GameMode.TwoP) { PlayManager.player1_side = 1; }
+				if(SessionManager.GetGameMode() == SessionManager.GameMode.TwoP) { PlayManager.player1_side = SessionManager.WHITE; }
 				
 				if(!chessManager.GetActiveSide()) {
-					if(PlayManager.player1_side == 1) {
+					if(PlayManager.player1_side == SessionManager.WHITE) {
 						chessManager.SetGameConditions(CheckersManager.GameCondition.W_TIMEOVER);
 					} else {
 						chessManager.SetGameConditions(CheckersManager.GameCondition.B_TIMEOVER);
 					}
 				} else {
-					if(PlayManager.player1_side == 1) {
+					if(PlayManager.player1_side == SessionManager.WHITE) {
 						chessManager.SetGameConditions(CheckersManager.GameCondition.B_TIMEOVER);
 					} else {
 						chessManager.SetGameConditions(CheckersManager.GameCondition.W_TIMEOVER);
@@ -139,7 +139,7 @@ public class PlayerTimeManager : MonoBehaviour {
 			player_id = 0;
 		}
 		
-		time_passed = ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime))/10000000f; // in seconds
+		time_passed = ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime))/System.TimeSpan.TicksPerSecond; // in seconds
 		
 		// chess clock uses either countup or countdown timer value
 		time_total = timer_player_initialTime[player_id] + ((time_passed - timer_player_pausedTime[player_id] + timer_player_addTime[player_id])*clock_dir);
@@ -238,18 +238,18 @@ public class PlayerTimeManager : MonoBehaviour {
 		float time_move = 0f;
 		if(SessionManager.GetGameMode() != SessionManager.GameMode.Online) {
 			if(!IsMovemaxActive()) {
-				time_move = ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/10000000f) - timer_player_pausedTime[player_id]; // in seconds
+				time_move = ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/System.TimeSpan.TicksPerSecond) - timer_player_pausedTime[player_id]; // in seconds
 			} else {
-				time_move = Mathf.Clamp(SessionManager.GetTimeMoveMax()*60f - ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/10000000f) - timer_player_pausedTime[player_id], 0f, Mathf.Infinity) ; // in seconds
+				time_move = Mathf.Clamp(SessionManager.GetTimeMoveMax()*60f - ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/System.TimeSpan.TicksPerSecond) - timer_player_pausedTime[player_id], 0f, Mathf.Infinity) ; // in seconds
 			}
 		} else {
 			if(player_id == 0) {
 				time_move = opponent_movemax_time;
 			} else {
 				if(!IsMovemaxActive()) {
-					time_move = ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/10000000f) - timer_player_pausedTime[player_id]; // in seconds
+					time_move = ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/System.TimeSpan.TicksPerSecond) - timer_player_pausedTime[player_id]; // in seconds
 				} else {
-					time_move = Mathf.Clamp(SessionManager.GetTimeMoveMax()*60f - ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/10000000f) - timer_player_pausedTime[player_id], 0f, Mathf.Infinity) ; // in seconds
+					time_move = Mathf.Clamp(SessionManager.GetTimeMoveMax()*60f - ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/System.TimeSpan.TicksPerSecond) - timer_player_pausedTime[player_id], 0f, Mathf.Infinity) ; // in seconds
 				}
 			}
 		}
@@ -259,9 +259,9 @@ public class PlayerTimeManager : MonoBehaviour {
 	public float GetPlayerMoveTime() {
 		// optional ending cond
 		if(!IsMovemaxActive()) {
-			return ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/10000000f) - timer_player_pausedTime[0]; // in seconds
+			return ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/System.TimeSpan.TicksPerSecond) - timer_player_pausedTime[0]; // in seconds
 		} else {
-			return Mathf.Clamp(SessionManager.GetTimeMoveMax()*60f - ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/10000000f) - timer_player_pausedTime[0], 0f, Mathf.Infinity); // in seconds
+			return Mathf.Clamp(SessionManager.GetTimeMoveMax()*60f - ((float)(System.DateTime.Now.Ticks - timeAbsolute_gameTurnTime)/System.TimeSpan.TicksPerSecond) - timer_player_pausedTime[0], 0f, Mathf.Infinity); // in seconds
 		}
 	}//
 }//
