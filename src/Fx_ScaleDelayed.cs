@@ -86,20 +86,20 @@ public class Fx_ScaleDelayed : MonoBehaviour {
 
             // Finished only when the scale and every assigned sprite sit exactly on their targets.
             // An unassigned sprite does not hold this back.
-            bool flag = true;
+            bool finished = true;
 
             if ( this.transform.localScale != this.scale_trg ) {
-                flag = false;
+                finished = false;
             }
             if ( this.sprite1 != null && this.sprite1.alpha != this.alpha_trg1 ) {
-                flag = false;
+                finished = false;
             }
             if ( this.sprite2 != null && this.sprite2.alpha != this.alpha_trg2 ) {
-                flag = false;
+                finished = false;
             }
 
 
-            if ( flag == true ) {
+            if ( finished == true ) {
                 this.animation = false;
 
                 if ( this.button_component != null ) {

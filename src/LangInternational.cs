@@ -204,35 +204,35 @@ public class LangInternational : MonoBehaviour {
 	/// <summary>
 	/// Matches by the trimmed GameObject name. A label with no entry keeps its text and font.
 	/// </summary>
-	void TranslateLableItem ( LangItem itX) {
+	void TranslateLableItem ( LangItem it) {
 
         TranslationItem myTranslationItem = translationItems.Find ( item => {
-            return itX.transform.name.Trim () == item.word_id;
+            return it.transform.name.Trim () == item.word_id;
         } );
 
         if ( myTranslationItem != null ) {
 
-            if ( itX.dynamic_prefix == false ) {
-                if ( itX.use_asterics ) {
-                    itX.lbl.text = "*** " + myTranslationItem.translation [ (int)lang_current ] + " ***";
+            if ( it.dynamic_prefix == false ) {
+                if ( it.use_asterics ) {
+                    it.lbl.text = "*** " + myTranslationItem.translation [ (int)lang_current ] + " ***";
                 }
                 else {
-                    itX.lbl.text = myTranslationItem.translation [ (int)lang_current ];
+                    it.lbl.text = myTranslationItem.translation [ (int)lang_current ];
                 }
             }
             else {
                 // Dynamic labels keep the translation as their body and re-render it behind their
                 // current prefix.
-                itX.text_body = myTranslationItem.translation [ (int)lang_current ];
-                itX.UpdateText ();
+                it.text_body = myTranslationItem.translation [ (int)lang_current ];
+                it.UpdateText ();
             }
 
             switch ( this.lang_current ) {
                 case LangID.ENG_US:
-                    itX.lbl.bitmapFont = this.font_eng_us;
+                    it.lbl.bitmapFont = this.font_eng_us;
                     break;
                 case LangID.RU_RU:
-                    itX.lbl.bitmapFont = this.font_ru_ru;
+                    it.lbl.bitmapFont = this.font_ru_ru;
                     break;
             }
         }

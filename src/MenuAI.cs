@@ -71,9 +71,9 @@ public class MenuAI : MonoBehaviour {
     public void OnMenuOpened () {
 
         // AI level 0 to 9 maps onto 0 to 1, so level 9 is the slider's end.
-        this.opt_ai_default.value = SessionManager.defauilt_ai_level / (float)9;
+        this.opt_ai_default.value = SessionManager.defauilt_ai_level / 9f;
         // Elo 850 maps to 0 and 2400 to 1. For example, 1625 gives 0.5.
-        this.opt_ai_online.value = ( ( SessionManager.ai_elo - 850 ) / (float)1550 );
+        this.opt_ai_online.value = ( ( SessionManager.ai_elo - 850 ) / 1550f );
         this.SetOnlineOptions ();
 
         this.menu_opened = true;

@@ -227,19 +227,13 @@ public class MenuAutomatch : MonoBehaviour {
     /// </summary>
     float SetEloOption ( int _val ) {
 
-        float ret =  ( _val - 850 ) /(float)1950;
-
-        return ret;
+        return ( _val - 850 ) / 1950f;
     }
     int GetEloOption ( float _val ) {
         
 
-        float v = _val * 1950 + 850;
-
-        
-
         // Floors, then drops to a multiple of 10. Slider 0.5 gives 1825, which becomes 1820.
-        return Mathf.FloorToInt ( v ) / 10 * 10;
+        return Mathf.FloorToInt ( _val * 1950 + 850 ) / 10 * 10;
     }
 
 

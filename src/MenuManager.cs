@@ -231,8 +231,7 @@ public class MenuManager : MonoBehaviour {
 		}
 
 		// Lobby time is logged in whole minutes, for example 125 seconds gives "LOBBY_2".
-		int iVar = Mathf.FloorToInt(menuOnline.tLogSpentInLobby / 60);
-		SessionManager.SetLogScreen("LOBBY_" + iVar);
+		SessionManager.SetLogScreen("LOBBY_" + Mathf.FloorToInt(menuOnline.tLogSpentInLobby / 60));
 		
 	}
 
@@ -240,8 +239,7 @@ public class MenuManager : MonoBehaviour {
 
 		loadgame_pending = true;
 		loadgame_pending_time = -1.0f;
-		int iVar = Mathf.FloorToInt(time / 60);
-		SessionManager.SetLogScreen("AUTOMATCH_" + iVar);
+		SessionManager.SetLogScreen("AUTOMATCH_" + Mathf.FloorToInt(time / 60));
 	}
 
 

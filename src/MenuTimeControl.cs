@@ -128,18 +128,14 @@ public class MenuTimeControl : MonoBehaviour
 	}
 
 	public int GetTimeLimitOption(float _value){
-		int retrnv = 0;
 		// The slider has 19 steps of 5 each, so 0.5 rounds to step 10, which gives 50, and the
 		// maximum is 95.
-		int tmp = Mathf.RoundToInt( _value / (1f/19)  ); //1/19 slider
-		retrnv = 5 * (tmp);
-		return retrnv;
+		return 5 * Mathf.RoundToInt( _value / (1f/19)  ); //1/19 slider
 	}
 
 	public float SetTimeLimitOption(int value){
 		// Inverse of GetTimeLimitOption: 50 gives 10/19, about 0.526.
-		float retrnv = (1f/19) * ( value / 5f );
-		return retrnv;
+		return (1f/19) * ( value / 5f );
 	}
 
 	/// <summary>

@@ -55,10 +55,10 @@ public class mItem_PlayerEntry : MonoBehaviour
 				// The background blends from its resting colour toward green on fade-in or red on
 				// fade-out. The weight is the curve at the alpha still left to cover, so it
 				// reaches curve(0) when the fade ends.
-				Color __color = Color.Lerp(bg_color_mem, c, color_curve.Evaluate(Mathf.Abs(target_color_a - sprite_main.color.a) ));
+				Color bg_color = Color.Lerp(bg_color_mem, c, color_curve.Evaluate(Mathf.Abs(target_color_a - sprite_main.color.a) ));
 				// The background keeps the idle colour's alpha whatever the blend target.
-				__color.a = bg_colors[1].a;
-				BG.color =  __color;
+				bg_color.a = bg_colors[1].a;
+				BG.color =  bg_color;
 			}else{
 				animation_activated = false;
 			}
@@ -67,13 +67,12 @@ public class mItem_PlayerEntry : MonoBehaviour
 
 	public bool IsEmpty()
 	{
-		bool b = true;
 		// Runs one animation step first, so a fade that has just reached its target counts as
 		// finished.
 		Update();
 		// A slot is free only once its fade-out has finished, not as soon as the player is
 		// removed.
-		return !animation_activated && empty == b;
+		return !animation_activated && empty;
 	}
 	
 
